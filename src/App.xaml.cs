@@ -1,0 +1,10 @@
+namespace KinectTest
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App
+    {
+
+    }
+}
