@@ -301,7 +301,8 @@ namespace Microsoft.Kinect
             for (int i = 0; i < joints.Length; i++)
             {
                 var jointType = (JointType)i;
-                bool forearm = jointType.ToString().StartsWith("Wrist") || jointType.ToString().StartsWith("Hand");
+                bool forearm = jointType == JointType.WristLeft || jointType == JointType.HandLeft
+                    || jointType == JointType.WristRight || jointType == JointType.HandRight;
                 joints[i] = new Joint(new SkeletonPoint(StandingFigure[2 * i] + sway,
                     StandingFigure[2 * i + 1] + (forearm ? lift : 0f), Distance));
             }
