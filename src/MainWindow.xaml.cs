@@ -76,10 +76,8 @@ namespace KinectTest
                             // shifting them out leaves only the distance in millimetres.
                             int distance = pixelData[depthIndex] >> DepthImageFrame.PlayerIndexBitmaskWidth;
 
-                            // Nearer pixels come out brighter. For example, 850 or less gives 255,
-                            // 2000 gives 255 - 255*1150/4095 = 184 and 4095 gives 53, all in
-                            // integer maths.
-                            byte intensity = (byte)(255 - 255 * Math.Max(distance - 850, 0) / 4095);
+                            // Nearer pixels come out brighter: 850 or less gives 255 and 4095 gives 0.
+                            byte intensity = CalculateIntensityFromDepth(distance);
                             colorData[colorIndex] = intensity;
                             colorData[colorIndex + 1] = intensity;
                             colorData[colorIndex + 2] = intensity;
