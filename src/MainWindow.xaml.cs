@@ -146,13 +146,13 @@ namespace KinectTest
                 kinectSensor.Start();    
             }
         }
-        private void SetPosition( Ellipse eliipse, Joint joint )
+        private void SetPosition( Ellipse ellipse, Joint joint )
         {
             // Joint positions are in metres and scaled by 200, so X = 0.5 lands 100 px right of
             // the translated origin.
-            Canvas.SetLeft(eliipse, joint.Position.X * 200 );
+            Canvas.SetLeft(ellipse, joint.Position.X * 200 );
             // Y is negated because skeleton Y points up while canvas Y points down.
-            Canvas.SetTop(eliipse, -joint.Position.Y * 200 );
+            Canvas.SetTop(ellipse, -joint.Position.Y * 200 );
         }
 
         private byte CalculateIntensityFromDepth(int distance)
