@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Microsoft.Kinect;
-using System.Windows.Media.Media3D;
 
 namespace KinectTest
 {
@@ -51,7 +50,7 @@ namespace KinectTest
                     }
                 };
 
-                // us depth
+                // using depth
                 kinectSensor.DepthStream.Enable();
                 kinectSensor.DepthFrameReady += delegate(object sender, DepthImageFrameReadyEventArgs e)
                 {
@@ -88,7 +87,7 @@ namespace KinectTest
                 };
 
 
-                // using skelton
+                // using skeleton
                 kinectSensor.SkeletonStream.Enable();
                 kinectSensor.SkeletonFrameReady += delegate(object sender, SkeletonFrameReadyEventArgs e)
                 {
